@@ -6,9 +6,7 @@ using System.Linq;
 using System.Windows;
 using GalaSoft.MvvmLight.CommandWpf;
 using DalviTra;
-using DalviTra.Component;
 using DalviTra.Emoji.Wpf;
-using DalviTraTools;
 using TIMSDK;
 
 namespace DalviTra

@@ -1,13 +1,11 @@
 using DalviTra;
 using GalaSoft.MvvmLight.Command;
-using DalviTraClassDefine.Common;
 using System;
 using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using QComponent.Base;
-using DalviTraModel;
 
 namespace DalviTra
 {

@@ -175,8 +175,7 @@ namespace DalviTra
                 });
 
                 ControlManager.TIMAddRecvNewMsgCallback();
-                // Each completed list load adds this handler again, so loading the list twice
-                // makes every new message handled twice.
+                FuncationCallBack.ReceiveNewMsgEvent -= ReceiveNewMsgController.FuncationCallBack_ReceiveNewMsgEvent;
                 FuncationCallBack.ReceiveNewMsgEvent += ReceiveNewMsgController.FuncationCallBack_ReceiveNewMsgEvent;
             });
         }

@@ -15,6 +15,7 @@ namespace DalviTra
         /// </summary>
         public HomeTabCloudEducation()
         {
+            DispatcherHelper.Initialize();
             CloudEducationContainerVM.Instance.TabType = this.TabType;
         }
 

@@ -45,6 +45,11 @@ namespace DalviTra
                 WindowMessageType.goUrlLaunch,
                 CommonEvents.Clear,
             });
+            GroupTypeDataItem = new ObservableCollection<CreateConversationData>()
+            {
+                new CreateConversationData() { Name = "教研群", Type = TIMGroupType.TIM_GROUP_RESEARCH },
+                new CreateConversationData() { Name = "直播群", Type = TIMGroupType.TIM_GROUP_LIVE },
+            };
         }
 
         public override void ProcessEvent(MsgBase msg)
@@ -365,7 +370,7 @@ namespace DalviTra
             }
         }
 
-        private ObservableCollection<Conversation> _conversationDataItem;
+        private ObservableCollection<Conversation> _conversationDataItem = new ObservableCollection<Conversation>();
 
         /// <summary>
         ///  左侧搜索返回数据集合
@@ -1083,7 +1088,7 @@ namespace DalviTra
             }
         }
 
-        private ObservableCollection<Message> _messageDataItem;
+        private ObservableCollection<Message> _messageDataItem = new ObservableCollection<Message>();
 
         /// <summary>
         /// 消息集合
@@ -1673,7 +1678,7 @@ namespace DalviTra
             });
         }
 
-        private ObservableCollection<Contact> _takeCreateGroupContactDataItem;
+        private ObservableCollection<Contact> _takeCreateGroupContactDataItem = new ObservableCollection<Contact>();
 
         /// <summary>
         /// 创建群组成员取前6
@@ -1688,7 +1693,7 @@ namespace DalviTra
             }
         }
 
-        private ObservableCollection<Contact> _groupCreateContactDataItem;
+        private ObservableCollection<Contact> _groupCreateContactDataItem = new ObservableCollection<Contact>();
 
         /// <summary>
         /// 群组创建成员
@@ -1703,7 +1708,7 @@ namespace DalviTra
             }
         }
 
-        private ObservableCollection<Contact> _takeGroupContactDataItem;
+        private ObservableCollection<Contact> _takeGroupContactDataItem = new ObservableCollection<Contact>();
 
         /// <summary>
         /// 群组成员取前6
@@ -1718,7 +1723,7 @@ namespace DalviTra
             }
         }
 
-        private ObservableCollection<Contact> _groupContactDataItem;
+        private ObservableCollection<Contact> _groupContactDataItem = new ObservableCollection<Contact>();
 
         /// <summary>
         /// 群组成员

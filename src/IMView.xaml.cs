@@ -1,4 +1,3 @@
-using Emoji.Wpf;
 using QComponent;
 using System;
 using System.Linq.Expressions;
@@ -24,6 +23,11 @@ namespace DalviTra
         {
             InitializeComponent();
             this.DataContext = IMVM.Instance;
+            // QNameEdit.IsEnabledChanged hides UIElement's event of that name. XAML events of this
+            // assembly's controls are looked up by name when the view loads, where the hidden one
+            // could be taken, so these two are attached here.
+            groupName.IsEnabledChanged += QNameEdit_IsEnabledChanged;
+            myNickName.IsEnabledChanged += MyNickName_IsEnabledChanged;
             // Jumping to a conversation accepts either a UserOrganizationInfo (its tim_uid is
             // used) or a plain id string; any other payload leaves the id empty.
             MessengerHelper.Register(this, HomeEvents.Request_JumpConversion, new Action<MsgBase>(msg =>
@@ -303,6 +307,44 @@ namespace DalviTra
                
             }));
 
+        }
+
+        private void TxtSearch_GotFocus(object sender, RoutedEventArgs e)
+        {
+            IMVM.Instance.OpenSearchPopUpCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Name can't be bound: each conversation item is named by its conversation id here, so
+        /// Request_JumpConversion finds it. An id that is not a valid element name is left unnamed.
+        /// </summary>
+        private void ConversationItem_Loaded(object sender, RoutedEventArgs e)
+        {
+            var item = (FrameworkElement)sender;
+            try
+            {
+                item.Name = (item.Tag as Conversation)?.id ?? string.Empty;
+            }
+            catch (ArgumentException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// 右键：Tag 为会话时出会话菜单，为消息时出消息菜单（参数为该元素）
+        /// </summary>
+        private void Item_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var element = (FrameworkElement)sender;
+            if (element.Tag is Conversation)
+            {
+                IMVM.Instance.ConversationMenuCommand.Execute(element);
+            }
+            else if (element.Tag is TIMSDK.Message)
+            {
+                IMVM.Instance.ChartContentMenuCommand.Execute(element);
+            }
+            e.Handled = true;
         }
     }
 }

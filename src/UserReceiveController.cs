@@ -1,7 +1,5 @@
 using DalviTra;
-using DalviTraClassDefine;
 using TIMSDK;
-using NewtonJson;
 using System.Collections.Generic;
 
 namespace DalviTra
