@@ -278,10 +278,6 @@ namespace DalviTra
             {
                 return;
             }
-            if (groupdetailinfoList.Count == 0)
-            {
-                return;
-            }
 
             // The loading indicator is cleared on both success and failure so it cannot stay
             // visible.

@@ -13,7 +13,7 @@ namespace Stubs
     public static class TimServer
     {
         /// <summary>Sender id of the messages the service itself sends (tips and reports).</summary>
-        public const string AdminId = "@TIM#SYSTEM";
+        public const string AdminId = "administrator";
         static readonly string[] DefaultWords = { "敏感词", "违禁" };
 
         /// <summary>Guards all state, here and in TimNative.</summary>
@@ -158,7 +158,7 @@ namespace Stubs
         {
             lock (Gate)
             {
-                int type = conv_id == "" ? 3 : (groups.ContainsKey(conv_id) || conv_id.StartsWith("@TGS#")) ? 2 : 1;
+                int type = conv_id == "" ? 3 : (groups.ContainsKey(conv_id) || conv_id.StartsWith("group_")) ? 2 : 1;
                 return HistoryOf(Key(user_a, conv_id, type))
                     .Select(r => string.Concat(((JArray)r.Msg["message_elem_array"]).OfType<JObject>()
                         .Where(e => (int?)e["elem_type"] == 0).Select(e => (string)e["text_elem_content"])))
@@ -352,7 +352,7 @@ namespace Stubs
         {
             if (!KnownUser(owner)) return Err(6011, "unknown owner");
             if (Sensitive(name)) return Err(80001, "sensitive word");
-            var g = new Group { Id = "@TGS#" + (++groupSeq), Name = name ?? "", Face = face ?? "", Type = type, Owner = owner };
+            var g = new Group { Id = "group_" + (++groupSeq), Name = name ?? "", Face = face ?? "", Type = type, Owner = owner };
             g.Members.Add(new Member { Id = owner, Role = 400 });
             foreach (var id in members.Where(KnownUser).Distinct())
                 if (g.Find(id) == null) g.Members.Add(new Member { Id = id, Role = 200 });

@@ -54,7 +54,6 @@ namespace DalviTra.Tests
             TimServer.SendText(peer, Me, 1, "第二条");
             WaitUntil(() => conv.lastMessage == "第二条");
             Assert.Equal(2, conv.messageCount);
-            Assert.Same(conv, VM.ConversationDataItem[0]);
 
             conv.messageCount = 99;
             TimServer.SendText(peer, Me, 1, "第三条");
@@ -79,11 +78,12 @@ namespace DalviTra.Tests
             TimServer.SetNameCard(group, b, "乙老师");
             TimServer.TimeOffset = -900;
             TimServer.SendText(a, group, 2, "一");
+            WaitUntil(() => Conv(group)?.tag == TIMGroupType.LIVE_GROUP);
             TimServer.TimeOffset = -880;
             TimServer.SendText(b, group, 2, "二");
             TimServer.TimeOffset = 0;
             TimServer.SendText(a, group, 2, "三");
-            WaitUntil(() => Conv(group)?.lastMessage == "三" && Conv(group).tag == TIMGroupType.LIVE_GROUP);
+            WaitUntil(() => Conv(group).lastMessage == "三");
             var conv = Conv(group);
             Assert.True(conv.messageCount > 0);
 

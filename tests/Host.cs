@@ -65,11 +65,15 @@ namespace DalviTra.Tests
                 new HomeTabCloudEducation();
             }
             RenewToken = true;
+            TimServer.TimeOffset = 0;
+            // A jump to a conversation that already exists leaves this set for the next new one.
+            ConversationReceiveController.ActivelyCreate = false;
             if (Config.login_user_id != Me || !IMVM.Instance.IsTimLogin)
             {
                 SignIn(Me);
             }
-            Settle();
+            // What the test before started (delayed sends, created conversations) lands first.
+            Settle(1500);
         }
 
         public static IMVM VM => IMVM.Instance;
@@ -117,6 +121,16 @@ namespace DalviTra.Tests
         public static Conversation Conv(string id) => VM.ConversationDataItem.FirstOrDefault(c => c.id == id);
 
         public static List<string> Tips() => Received.Where(m => CommonEvents.Tips.Equals(m.msgId)).Select(m => (string)m.data).ToList();
+
+        /// <summary>Removes the conversation, if another test left one, so it starts out new.</summary>
+        public static void Forget(string id)
+        {
+            if (Conv(id) != null)
+            {
+                VM.CloseConversationCommand.Execute(Conv(id));
+                Settle();
+            }
+        }
 
         /// <summary>Opens a conversation the way a click on the list does and waits for its history.</summary>
         public static void Open(Conversation conv)
