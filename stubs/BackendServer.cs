@@ -60,13 +60,7 @@ namespace Stubs
             }
         }
 
-        public static void Stop()
-        {
-            lock (sync) { StopLocked(); }
-        }
-
-        /// <summary>Forgets pins, commonly used contacts, uploads and the call log, and registers
-        /// the seed people with the IM stand-in again (after a TimServer.Reset).</summary>
+        /// <summary>Forgets pins, commonly used contacts, uploads and the call log.</summary>
         public static void Reset()
         {
             lock (sync)
@@ -75,7 +69,6 @@ namespace Stubs
                 commonContacts.Clear();
                 uploads.Clear();
                 calls.Clear();
-                RegisterPeople();
             }
         }
 

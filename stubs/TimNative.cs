@@ -18,8 +18,6 @@ namespace Stubs
         static readonly List<KeyValuePair<Action<string, object>, object>> recv = new List<KeyValuePair<Action<string, object>, object>>();
         static Action<object> kicked;
         static object kickedData;
-        static ulong appId;
-        static string sdkConfig;
 
         static readonly object queueLock = new object();
         static Task queue = Task.CompletedTask;
@@ -74,11 +72,8 @@ namespace Stubs
 
         // ---------------- setup and login ----------------
 
-        public static int Init(ulong sdk_app_id, string json_sdk_config)
-        {
-            lock (TimServer.Gate) { appId = sdk_app_id; sdkConfig = json_sdk_config; }
-            return 0;
-        }
+        /// <summary>Nothing to set up in memory: the app id and the log paths are taken and unused.</summary>
+        public static int Init(ulong sdk_app_id, string json_sdk_config) => 0;
 
         public static int Login(string user_id, string user_sig, TimCommCallback cb, object user_data) =>
             Call(cb, user_data, _ =>

@@ -14,13 +14,12 @@ namespace Stubs
     {
         /// <summary>Sender id of the messages the service itself sends (tips and reports).</summary>
         public const string AdminId = "administrator";
-        static readonly string[] DefaultWords = { "敏感词", "违禁" };
 
         /// <summary>Guards all state, here and in TimNative.</summary>
         internal static readonly object Gate = new object();
 
         /// <summary>Texts and group names holding one of these words are refused (80001).</summary>
-        public static List<string> SensitiveWords { get; } = new List<string>(DefaultWords);
+        public static List<string> SensitiveWords { get; } = new List<string> { "敏感词", "违禁" };
 
         /// <summary>Seconds added to the service clock, so tests can date messages back.</summary>
         public static long TimeOffset { get; set; }
@@ -61,17 +60,6 @@ namespace Stubs
             JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 
         // ---------------- admin side ----------------
-
-        /// <summary>Clears users, groups, conversations, history and the session (callbacks stay registered).</summary>
-        public static void Reset()
-        {
-            lock (Gate)
-            {
-                users.Clear(); groups.Clear(); convs.Clear(); history.Clear();
-                session = null; seq = 0; groupSeq = 0;
-                SensitiveWords.Clear(); SensitiveWords.AddRange(DefaultWords);
-            }
-        }
 
         public static void AddUser(string id, string nick, string face_url = "")
         {
