@@ -117,13 +117,11 @@ namespace DalviTra
                 case HomeEvents.ToChangePage:
                     UserOrganizationInfo staff = msg.data as UserOrganizationInfo;
                     // The chat is opened and the contact is recorded as commonly used.
-                    // ActivelyCreate is set even when the data is not a staff entry.
                     if (staff != null && msg.data != null)
                     {
                         SelectedConversationForChart(staff.tim_uid, TIMConvType.C2C);
                         SelectedConver(staff.tim_uid, staff.uid.ToString());
                     }
-                    ConversationReceiveController.ActivelyCreate = true;
                     break;
 
                 case HomeEvents.CancelSltStaff5:
@@ -815,7 +813,6 @@ namespace DalviTra
             {
                 return _checkConversationCommand ?? (_checkConversationCommand = new RelayCommand<Conversation>((Conversation conv) =>
                 {
-                    ConversationReceiveController.ActivelyCreate = true;
                     SelectedConversationForChart(conv.id, conv.convType);
                     IsOpenSearchPop = false;
                     SearchText = string.Empty;
@@ -971,7 +968,7 @@ namespace DalviTra
         private void SelectedConversationForChart(string id, TIMConvType convType)
         {
             // If the conversation is already listed, it becomes the only checked item and the list
-            // is re-sorted. Otherwise the SDK is asked to create it, and it is not selected here.
+            // is re-sorted. Otherwise the SDK is asked to create it, and it is selected once created.
             var conv_temp = ConversationDataItem.FirstOrDefault(r => r.id == id);
             if (conv_temp != null)
             {
@@ -989,6 +986,7 @@ namespace DalviTra
             }
             else
             {
+                ConversationReceiveController.ActivelyCreate = true;
                 ControlManager.TIMConvCreate(id, convType);
             }
             HideAllPop();

@@ -105,6 +105,17 @@ namespace DalviTra.Tests
             VM.CheckConversationCommand.Execute(VM.ContactGroupDataItem[0]);
             WaitUntil(() => VM.SelectedConversation?.id == group);
             Assert.Single(VM.ConversationDataItem, x => x.id == group);
+
+            // An existing chat opened from the results stays open when a new person writes.
+            VM.SearchText = zhou.real_name;
+            WaitUntil(() => VM.ContactDataItem.FirstOrDefault()?.id == zhou.tim_uid);
+            VM.CheckConversationCommand.Execute(VM.ContactDataItem[0]);
+            Assert.Equal(zhou.tim_uid, VM.SelectedConversation.id);
+            string stranger = NewUser("陌生人");
+            TimServer.SendText(stranger, Me, 1, "你好，我是新来的");
+            WaitUntil(() => Conv(stranger) != null);
+            Settle();
+            Assert.Equal(zhou.tim_uid, VM.SelectedConversation.id);
         }
 
         [Fact]

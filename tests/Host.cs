@@ -66,8 +66,6 @@ namespace DalviTra.Tests
             }
             RenewToken = true;
             TimServer.TimeOffset = 0;
-            // A jump to a conversation that already exists leaves this set for the next new one.
-            ConversationReceiveController.ActivelyCreate = false;
             if (Config.login_user_id != Me || !IMVM.Instance.IsTimLogin)
             {
                 SignIn(Me);
