@@ -31,13 +31,16 @@ namespace DalviTra
         {
             if (json_str.Contains("ERROR_CODE"))
             {
-                // Error 80001 is taken as a rejected group name; the title typed in the view is
-                // put back to the name saved before the edit.
+                // Error 80001 is taken as a rejected group name; after a refused rename the title
+                // typed in the view is put back to the name saved before the edit.
                 if (json_str.Contains("80001"))
                 {
                     TipManager.Tips("名称中包含敏感词汇,请重新输入!");
-                    IMVM.Instance.SelectedConversation.title = IMVM.Instance.old_conv_name;
-                    IMVM.Instance.old_conv_name = string.Empty;
+                    if (funcation_tag == TIMCommCallbackUserData.TIMGroupModifyGroupInfo)
+                    {
+                        IMVM.Instance.SelectedConversation.title = IMVM.Instance.old_conv_name;
+                        IMVM.Instance.old_conv_name = string.Empty;
+                    }
                 }
                 return;
             }

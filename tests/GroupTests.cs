@@ -48,9 +48,26 @@ namespace DalviTra.Tests
             return group;
         }
 
-        [Fact]
-        public void StartChat_PickerHasMeTicked_OneOpensTheirChat_SeveralOpenANamedDraft()
+        /// <summary>Creates the draft under a name the service refuses: the tip shows, and nothing throws.</summary>
+        private static void CreateRefused()
         {
+            Received.Clear();
+            VM.CreateConversation.title = "违禁词测试群";
+            VM.CreateGroupCommand.Execute(null);
+            WaitUntil(() => Tips().Contains("名称中包含敏感词汇,请重新输入!"));
+            Settle();
+        }
+
+        [Fact]
+        public void StartChat_PickerHasMeTicked_OneOpensTheirChat_SeveralOpenANamedDraft_RefusedNameOnlyTips()
+        {
+            SignIn(Me); // anew: no chat open
+            OpenPicker(() => VM.AddGroupChatCommand.Execute(null));
+            Tick("u1002", "u1003");
+            Picker.ConfirmClick.Execute(null);
+            CreateRefused();
+            Assert.Null(VM.SelectedConversation);
+
             OpenPicker(() => VM.AddGroupChatCommand.Execute(null));
             Assert.Equal(SendMessageType.NULL, Picker.SendType);
             Assert.Equal(new[] { Me }, Ticked());
@@ -72,7 +89,10 @@ namespace DalviTra.Tests
             Assert.True(VM.GroupCreateContactDataItem[0].ismain);
             Assert.Same(VM.GroupTypeDataItem[0], VM.SelectedCreateConversationData);
             Assert.Equal(VM.GroupTypeDataItem[0].Type, VM.CreateConversation.tag);
-            VM.HideAllPopUpCommand.Execute(null);
+            string title = VM.SelectedConversation.title;
+            CreateRefused();
+            Assert.Equal("u1007", VM.SelectedConversation.id);
+            Assert.Equal(title, VM.SelectedConversation.title);
         }
 
         [Fact]
