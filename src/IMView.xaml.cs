@@ -45,27 +45,25 @@ namespace DalviTra
                 }
                 // The 300 ms delay lets the conversation list build its items before searching for
                 // the RadioButton named by the id.
-                TimerHelper.Deley(300, () =>
+                Action find = null;
+                TimerHelper.Deley(300, find = () =>
                 {
                     //滚动到指定节点
                     var offset = conv_scroll.VerticalOffset;
                     var point = new Point(offset, 0);
-                    // Polls every 100 ms until the item exists; if it never appears, this loop
-                    // never ends.
-                    while (true)
+                    // Polls every 100 ms until the item exists, without holding the UI thread; a
+                    // later jump replaces the pending poll.
+                    var item = conv_scroll.FindChild<RadioButton>(tmid);
+                    if (item != null)
                     {
-                        var item = conv_scroll.FindChild<RadioButton>(tmid);
-                        if (item != null)
-                        {
-                            // Converts the item's position into the scroll viewer's coordinates so
-                            // it can scroll to that vertical offset.
-                            var endP = item.TransformToVisual(conv_scroll).Transform(point);
-                            conv_scroll.ScrollToVerticalOffset(endP.Y);
-                            return;
-                        }
-                        Thread.Sleep(100);
+                        // Converts the item's position into the scroll viewer's coordinates so
+                        // it can scroll to that vertical offset.
+                        var endP = item.TransformToVisual(conv_scroll).Transform(point);
+                        conv_scroll.ScrollToVerticalOffset(endP.Y);
+                        return;
                     }
-                });
+                    TimerHelper.Deley(100, find, "Request_JumpConversion");
+                }, "Request_JumpConversion");
 
 
             }));
