@@ -68,6 +68,8 @@ namespace DalviTra.Tests
             Open(conv);
             TimServer.SendText(peer, Me, 1, "打开时");
             WaitUntil(() => VM.MessageDataItem.Any(m => m.message_elem_array.Count > 0 && m.message_elem_array[0].text_elem_content == "打开时"));
+            TimServer.SendText(peer, Me, 1, "好的⭐");
+            WaitUntil(() => conv.lastMessage == "好的[表情]");
         }
 
         [Fact]
