@@ -213,13 +213,16 @@ namespace DalviTra
                 id_array.Add(contact.id);
             }
 
-            // The owner is moved to the head of the list; the code assumes exactly one owner,
-            // because a missing owner makes the id check below throw.
+            // The owner is moved to the head of the list; a group with no owner (its owner left)
+            // keeps its order, and nobody in it counts as the owner.
             Contact mainContact = contacts.Find(e => e.ismain == true);
-            contacts.Remove(mainContact);
-            contacts.Insert(0, mainContact);
+            if (mainContact != null)
+            {
+                contacts.Remove(mainContact);
+                contacts.Insert(0, mainContact);
+            }
 
-            if (mainContact.id == Config.login_user_id)
+            if (mainContact?.id == Config.login_user_id)
             {
                 IMVM.Instance.IsMain = true;
             }
@@ -231,7 +234,7 @@ namespace DalviTra
             //设置群信息权限：xchat的讨论组=仅管理员，本系统工作群=全员可设，兴趣群=仅管理员
             if (selectedConversation.tag == TIMGroupType.tim_public)
             {
-                if (mainContact.id == Config.login_user_id)
+                if (mainContact?.id == Config.login_user_id)
                 {
                     IMVM.Instance.IsCanEditGroup = true;
                 }

@@ -386,7 +386,9 @@ namespace Stubs
             if (g == null) return Err(10010, "unknown group");
             var m = g.Find(id);
             if (m == null) return Err(10007, "not a group member");
-            if (id == g.Owner) return Err(10009, "the owner can't quit the group");
+            // The owner of a work group (type 1) may leave it, and it then has no owner.
+            if (id == g.Owner && g.Type != 1) return Err(10009, "the owner can't quit the group");
+            if (id == g.Owner) g.Owner = null;
             g.Members.Remove(m);
             Tip(g, 2, id, new[] { id }, null, g.Ids());
             return Ok();

@@ -161,6 +161,14 @@ namespace DalviTra.Tests
             TimServer.KickMember(group, owner, Me);
             WaitUntil(() => Conv(group) == null);
 
+            // The owner of a work group has left it: its members show with no owner.
+            string work = TimServer.CreateGroup(owner, "工作群", 1, Me, joiner);
+            TimServer.SendText(owner, work, 2, "我先走了");
+            WaitUntil(() => Conv(work)?.tag == TIMGroupType.TIM_GROUP_PRIVATE);
+            TimServer.QuitGroup(work, owner);
+            Open(Conv(work));
+            WaitUntil(() => VM.GroupContactDataItem.Count == 2);
+
             string other = TimServer.CreateGroup(owner, "临时群", 5, Me);
             TimServer.SendText(owner, other, 2, "在");
             WaitUntil(() => Conv(other) != null);
