@@ -219,9 +219,9 @@ namespace DalviTra
                         break;
                     case TIMElemType.TIM_CUSTOM_ELEM:
                         // IsTip and TipContent are written on the message itself, so that same
-                        // object shows as a tip. An unknown businessID returns false before the
-                        // sender and time are touched.
-                        switch (elem.custom_data.businessID)
+                        // object shows as a tip. An unknown businessID, or data that is not such
+                        // JSON, returns false before the sender and time are touched.
+                        switch (elem.custom_data?.businessID)
                         {
                             case "group_create":
                                 string create = string.Format("\"{0}\" 发起了群聊\r\n本群成员来自同一组织，为内部群，请放心安全沟通。", elem.custom_data.opUser);

@@ -112,7 +112,7 @@ namespace DalviTra
                 if (Elem.elem_type == TIMElemType.tim_custorm_elem)
                 {
                     var liveModel= NewtonJson.DeserializeObject<LiveNotifyModel>(Elem.custom_elem_data);
-                    if (liveModel.live_id!=0)
+                    if (liveModel != null && liveModel.live_id!=0)
                     {
                         return true;
                     }

@@ -61,6 +61,8 @@ namespace DalviTra.Tests
             Assert.Equal(99, conv.messageCount);
 
             TimServer.SendCustom(peer, Me, 1, "{\"live_id\":42}");
+            TimServer.SendCustom(peer, Me, 1, "");
+            TimServer.SendCustom(peer, Me, 1, "不是JSON");
             Settle();
             Assert.Equal("第三条", conv.lastMessage);
             Assert.Equal(3, TimServer.HistoryTexts(Me, peer).Count);

@@ -7,9 +7,19 @@ namespace TIMSDK
     /// </summary>
     public class NewtonJson
     {
+        /// <summary>
+        /// 不是该形状的 JSON 时返回默认值（调用方据此判空）
+        /// </summary>
         public static T DeserializeObject<T>(string json)
         {
-            return JsonConvert.DeserializeObject<T>(json);
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(json);
+            }
+            catch (JsonException)
+            {
+                return default(T);
+            }
         }
 
         public static string SerializeObject(object obj)
