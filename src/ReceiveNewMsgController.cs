@@ -35,63 +35,65 @@ namespace DalviTra
             {
                 return;
             }
-            // Only the first message of each callback batch is handled; the others are ignored.
-            var message = message_list[0];
-            // A one-to-one custom message with a nonzero live id is a live notice, so it is
-            // deleted and never shown.
-            if (SendRecMessage(message))
+            // Every message of the callback batch is handled in turn.
+            foreach (var message in message_list)
             {
-                ControlManager.TIMMsgDelete(message.message_conv_id, message.message_conv_type, message);
-                return;
-            }
-
-            List<string> user_id_array = new List<string>();
-
-            user_id_array.Add(message.message_sender_profile.user_profile_identifier);
-
-            //判断接收的对话是否存在
-            var conv = ChartControlManager.GetConversationByTimID(message.message_conv_id);
-            //创建新消息的对话
-            if (conv == null)
-            {
-                //当对话不存在，本地创建对话
-                ControlManager.TIMConvCreate(message.message_conv_id, message.message_conv_type);
-                IMVM.Instance.IsReceiveNewMsgCreateConv = true;
-            }
-            else
-            {
-                if (selectedConversation != null && message.message_conv_id == selectedConversation.id)
+                // A one-to-one custom message with a nonzero live id is a live notice, so it is
+                // deleted and never shown.
+                if (SendRecMessage(message))
                 {
-                    ChartControlManager.UpdateConversationLastMessage(selectedConversation, message);
-                    IMVM.Instance.MessageDataItem.Add(message);
-                    TimerHelper.Deley(100, () =>
-                    {
-                        ControlManager.TIMProfileGetUserProfileList(user_id_array);
-                        ControlManager.TIMMsgReportReaded(selectedConversation.id, selectedConversation.convType);
-                    });
-                    //对话排序
-                    ChartControlManager.SortWhithOpConversation(IMVM.Instance.ConversationDataItem.ToList(), false);
+                    ControlManager.TIMMsgDelete(message.message_conv_id, message.message_conv_type, message);
+                    continue;
+                }
+
+                List<string> user_id_array = new List<string>();
+
+                user_id_array.Add(message.message_sender_profile.user_profile_identifier);
+
+                //判断接收的对话是否存在
+                var conv = ChartControlManager.GetConversationByTimID(message.message_conv_id);
+                //创建新消息的对话
+                if (conv == null)
+                {
+                    //当对话不存在，本地创建对话
+                    ControlManager.TIMConvCreate(message.message_conv_id, message.message_conv_type);
+                    IMVM.Instance.IsReceiveNewMsgCreateConv = true;
                 }
                 else
                 {
-                    ChartControlManager.UpdateConversationLastMessage(conv, message);
-
-                    //更改conv数据;
-                    if (conv.messageCount < 99)
+                    if (selectedConversation != null && message.message_conv_id == selectedConversation.id)
                     {
-                        conv.messageCount++;
-                    }
-
-                    // System conversations do not move up in the sorted list when a new message
-                    // arrives.
-                    if (conv.convType != TIMConvType.tim_system)
-                    {
+                        ChartControlManager.UpdateConversationLastMessage(selectedConversation, message);
+                        IMVM.Instance.MessageDataItem.Add(message);
+                        TimerHelper.Deley(100, () =>
+                        {
+                            ControlManager.TIMProfileGetUserProfileList(user_id_array);
+                            ControlManager.TIMMsgReportReaded(conv.id, conv.convType);
+                        });
                         //对话排序
                         ChartControlManager.SortWhithOpConversation(IMVM.Instance.ConversationDataItem.ToList(), false);
                     }
+                    else
+                    {
+                        ChartControlManager.UpdateConversationLastMessage(conv, message);
+
+                        //更改conv数据;
+                        if (conv.messageCount < 99)
+                        {
+                            conv.messageCount++;
+                        }
+
+                        // System conversations do not move up in the sorted list when a new message
+                        // arrives.
+                        if (conv.convType != TIMConvType.tim_system)
+                        {
+                            //对话排序
+                            ChartControlManager.SortWhithOpConversation(IMVM.Instance.ConversationDataItem.ToList(), false);
+                        }
+                    }
                 }
+                MessengerHelper.Send(HomeEvents.ScrollViewScollToEnd);
             }
-            MessengerHelper.Send(HomeEvents.ScrollViewScollToEnd);
         }
 
         public static bool SendRecMessage(TIMSDK.Message message)

@@ -56,10 +56,14 @@ namespace Stubs
         static JObject Obj(string json) => string.IsNullOrWhiteSpace(json) ? new JObject() : (JObject)TimServer.Parse(json);
         static List<string> Ids(JToken t) => t is JArray a ? a.Select(x => (string)x).ToList() : new List<string>();
 
-        /// <summary>Hands a message for the session user to every receive callback (as a one-message array).</summary>
-        internal static void Push(JObject msg)
+        /// <summary>While set, pushes are held here to go out together (TimServer.SendTexts).</summary>
+        internal static List<JObject> held;
+
+        /// <summary>Hands messages for the session user to every receive callback, in one array.</summary>
+        internal static void Push(params JObject[] msgs)
         {
-            string json = new JArray(msg).ToString(Formatting.None);
+            if (held != null) { held.AddRange(msgs); return; }
+            string json = new JArray(msgs).ToString(Formatting.None);
             var targets = recv.ToList();
             Later(() => { foreach (var t in targets) t.Key(json, t.Value); });
         }

@@ -75,6 +75,19 @@ namespace Stubs
         public static string SendText(string from, string conv_id, int conv_type, string text) =>
             SendAs(from, conv_id, conv_type, new JObject { ["elem_type"] = 0, ["text_elem_content"] = text });
 
+        /// <summary>Sends several texts in one burst: the receiver gets them in one callback, as the SDK hands on a burst.</summary>
+        public static void SendTexts(string from, string conv_id, int conv_type, params string[] texts)
+        {
+            lock (Gate)
+            {
+                TimNative.held = new List<JObject>();
+                foreach (var text in texts) SendText(from, conv_id, conv_type, text);
+                var burst = TimNative.held;
+                TimNative.held = null;
+                if (burst.Count > 0) TimNative.Push(burst.ToArray());
+            }
+        }
+
         public static string SendCustom(string from, string conv_id, int conv_type, string custom_data) =>
             SendAs(from, conv_id, conv_type, new JObject { ["elem_type"] = 3, ["custom_elem_data"] = custom_data });
 

@@ -72,6 +72,9 @@ namespace DalviTra.Tests
             WaitUntil(() => VM.MessageDataItem.Any(m => m.message_elem_array.Count > 0 && m.message_elem_array[0].text_elem_content == "打开时"));
             TimServer.SendText(peer, Me, 1, "好的⭐");
             WaitUntil(() => conv.lastMessage == "好的[表情]");
+            // A burst comes in one callback: each message of it shows.
+            TimServer.SendTexts(peer, Me, 1, "连发一", "连发二");
+            WaitUntil(() => VM.MessageDataItem.Count(m => m.message_elem_array.FirstOrDefault()?.text_elem_content?.StartsWith("连发") == true) == 2);
         }
 
         [Fact]
