@@ -175,6 +175,9 @@ namespace DalviTra
             {
                 return false;
             }
+            // With no matching conversation the preview is written to a throwaway entry.
+            bool listed = conv != null;
+            conv = conv ?? new Conversation();
             // Only the first element decides the preview. A message with no elements skips this
             // switch but still gets its sender and time updated, and returns true.
             if (message.message_elem_array != null && message.message_elem_array.Count > 0)
@@ -471,9 +474,9 @@ namespace DalviTra
             {
                 message.message_sender_profile.ShowName = message.message_sender_profile.user_profile_nick_name;
             }
-            // conv is null when no conversation matches. Then only the message is updated, and the
-            // method still returns true.
-            if (conv != null)
+            // With no matching conversation only the message is updated, and the method still
+            // returns true.
+            if (listed)
             {
                 conv.time = TimeHelper.GetDateTimeFormatShortStringFromTimeStamp(message.message_server_time);
                 conv.lastmessageObj = message;

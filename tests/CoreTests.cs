@@ -135,6 +135,8 @@ namespace DalviTra.Tests
             WaitUntil(() => Conv(peer) != null);
             Assert.False(VM.IsShowConversationEmpty);
 
+            // Opened and removed at once: its history answers after it has left the list.
+            VM.SelectedConversationCommand.Execute(Conv(peer));
             VM.CloseConversationCommand.Execute(Conv(peer));
             Settle();
             Assert.Null(Conv(peer));
