@@ -12,7 +12,8 @@ namespace DalviTra
     {
         /// <summary>
         /// Set before asking for a conversation to be created so the new conversation gets
-        /// selected; it is cleared 200 ms after the next created conversation is added.
+        /// selected; it is cleared 200 ms after the next created conversation is added, or at once
+        /// when the created conversation is already listed.
         /// </summary>
         public static bool ActivelyCreate = false;
 
@@ -74,6 +75,7 @@ namespace DalviTra
                 IMVM.Instance.SelectedConversation = conversation;
                 conversation.isChecked = true;
                 ChartControlManager.SortWhithOpConversation(IMVM.Instance.ConversationDataItem.ToList(), false);
+                ActivelyCreate = false;
                 return;
             }
             List<string> user_id_array = new List<string>();

@@ -102,6 +102,8 @@ namespace DalviTra.Tests
 
             VM.SearchText = "李华";
             WaitUntil(() => VM.ContactGroupDataItem?.Count > 0);
+            // The list reloads (as at sign-in) while the group is asked for, so it is listed when created.
+            ControlManager.TIMConvGetConvList();
             VM.CheckConversationCommand.Execute(VM.ContactGroupDataItem[0]);
             WaitUntil(() => VM.SelectedConversation?.id == group);
             Assert.Single(VM.ConversationDataItem, x => x.id == group);
