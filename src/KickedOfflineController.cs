@@ -34,7 +34,8 @@ namespace DalviTra
                     ControlManager.TIMLogin(Config.login_user_id, Config.login_user_sig);
 
                     // After 500 ms all chat state is cleared and the conversation list is fetched
-                    // again from the server.
+                    // again from the server; the presentation window hears of it only when the
+                    // sign-in has succeeded by then.
                     TimerHelper.Deley(500, () =>
                     {
                         IMVM.Instance.HideAllPopUpCommand.Execute(null);
@@ -43,12 +44,14 @@ namespace DalviTra
                         IMVM.Instance.SelectedConversation = null;
                         IMVM.Instance.MessageDataItem.Clear();
                         ControlManager.TIMConvGetConvList();
+                        if (IMVM.Instance.IsTimLogin)
+                        {
+                            WindowMessageHelper.SendToDalviTraPresentation(WindowMessageType.TimReLoginSuccess, null);
+                        }
 
                     });
                 }
             });
-            // Sent right away, even before the token renewal or sign-in has finished.
-            WindowMessageHelper.SendToDalviTraPresentation(WindowMessageType.TimReLoginSuccess, null);
         }
     }
 }

@@ -38,14 +38,16 @@ namespace DalviTra.Tests
             Assert.Equal(before + 1, Conv(peer).messageCount);
 
             RenewToken = false;
+            Received.Clear();
             TimServer.KickOffline(Me);
             Settle(1500);
             Assert.False(VM.IsTimLogin);
             Assert.Null(TimServer.CurrentUser);
+            Assert.False(Got(WindowMessageType.TimReLoginSuccess));
 
             RenewToken = true;
             VM.OpenSearchPopUpCommand.Execute(null);
-            WaitUntil(() => TimServer.CurrentUser == Me && VM.IsTimLogin);
+            WaitUntil(() => TimServer.CurrentUser == Me && VM.IsTimLogin && Got(WindowMessageType.TimReLoginSuccess));
         }
 
         [Fact]
