@@ -254,7 +254,7 @@ namespace DalviTra
                             message_priority = TIMMsgPriority.NORMAL,
                             message_client_time = Tools.GetTimeStamp(true),
                             message_server_time = Tools.GetTimeStamp(true),
-                            message_is_from_self = (string)msg.tag == Config.login_user_id,
+                            message_is_from_self = true,
                             message_sender_profile = Config.login_user
                         };
                         // Keeps the outgoing message on MessageReceiveController before sending.
@@ -1306,7 +1306,7 @@ namespace DalviTra
                         message_priority = TIMMsgPriority.NORMAL,
                         message_client_time = Tools.GetTimeStamp(true),
                         message_server_time = Tools.GetTimeStamp(true),
-                        message_is_from_self = SelectedConversation.id == Config.login_user_id,
+                        message_is_from_self = true,
                         message_sender_profile = Config.login_user
                     };
                     // Same as above: the pending message is recorded before the send call.
