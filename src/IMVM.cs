@@ -2034,7 +2034,7 @@ namespace DalviTra
             // size is in MB. With 5, the limit is 1048576 × 5 = 5,242,880 bytes, and a file of
             // exactly that length passes. The tip text always says 5M, whatever size is passed.
             long filesize = 1048576 * mb;
-            using (FileStream fs = new FileStream(path, FileMode.Open))
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 if (fs.Length > filesize)
                 {
