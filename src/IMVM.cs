@@ -1255,9 +1255,10 @@ namespace DalviTra
                                 // Disbanding goes through the HTTP API. The list item is removed
                                 // only in the success callback, and the local TIM conversation is
                                 // deleted before the request is sent.
-                                HttpHelper.Post(HttpParam.DisMissGroup(SelectedConversation.id), (string json, ResponseModel model) =>
+                                var group_conv = SelectedConversation;
+                                HttpHelper.Post(HttpParam.DisMissGroup(group_conv.id), (string json, ResponseModel model) =>
                                 {
-                                    ConversationDataItem.Remove(SelectedConversation);
+                                    ConversationDataItem.Remove(group_conv);
                                     SelectedConversation = null;
                                     CheckConversationEmpty();
                                 }, true, true);
