@@ -90,16 +90,16 @@ namespace DalviTra
                 var userInfo = response.GetData<UserOrganizationInfo>();
                 System.Text.StringBuilder builder = new System.Text.StringBuilder();
                 // Job titles from all staff entries are joined with "、", e.g. "A", "B" becomes
-                // "A、B". No separator follows the last entry or an empty title.
+                // "A、B". A separator goes only between non-empty titles.
                 if (userInfo.staff_info_list != null)
                 {
                     foreach (var item in userInfo.staff_info_list)
                     {
-                        builder.Append(item.job_title);
-                        if (userInfo.staff_info_list.LastIndexOf(item) != userInfo.staff_info_list.Count - 1 && !string.IsNullOrEmpty(item.job_title))
+                        if (builder.Length > 0 && !string.IsNullOrEmpty(item.job_title))
                         {
                             builder.Append("、");
                         }
+                        builder.Append(item.job_title);
                     }
                 }
                 userInfo.job_title = builder.ToString();
