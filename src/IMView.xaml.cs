@@ -50,14 +50,14 @@ namespace DalviTra
                 {
                     //滚动到指定节点
                     var offset = conv_scroll.VerticalOffset;
-                    var point = new Point(offset, 0);
+                    var point = new Point(0, offset);
                     // Polls every 100 ms until the item exists, without holding the UI thread; a
                     // later jump replaces the pending poll.
                     var item = conv_scroll.FindChild<RadioButton>(tmid);
                     if (item != null)
                     {
-                        // Converts the item's position into the scroll viewer's coordinates so
-                        // it can scroll to that vertical offset.
+                        // Converts the item's position into the scroll viewer's coordinates;
+                        // adding the current offset gives its vertical offset in the content.
                         var endP = item.TransformToVisual(conv_scroll).Transform(point);
                         conv_scroll.ScrollToVerticalOffset(endP.Y);
                         return;
