@@ -96,8 +96,13 @@ namespace DalviTra
                 conv.lastmessageObj.message_server_time = TimeHelper.GetTimeStamp();
             }
             // The collection is bound to the UI, so it is changed only on the dispatcher thread.
+            // An earlier create answer for the same id may have added it by then.
             DispatcherHelper.BeginInvoke(() =>
             {
+                if (ChartControlManager.GetConversationByTimID(conv.id) != null)
+                {
+                    return;
+                }
                 IMVM.Instance.ConversationDataItem.Add(conv);
                 if (ActivelyCreate == true)
                 {

@@ -72,9 +72,14 @@ namespace DalviTra.Tests
             WaitUntil(() => VM.MessageDataItem.Any(m => m.message_elem_array.Count > 0 && m.message_elem_array[0].text_elem_content == "打开时"));
             TimServer.SendText(peer, Me, 1, "好的⭐");
             WaitUntil(() => conv.lastMessage == "好的[表情]");
-            // A burst comes in one callback: each message of it shows.
+            // A burst comes in one callback: each message of it shows; from someone new it makes one chat.
             TimServer.SendTexts(peer, Me, 1, "连发一", "连发二");
             WaitUntil(() => VM.MessageDataItem.Count(m => m.message_elem_array.FirstOrDefault()?.text_elem_content?.StartsWith("连发") == true) == 2);
+            string other = NewUser("连发者");
+            TimServer.SendTexts(other, Me, 1, "一", "二");
+            WaitUntil(() => Conv(other)?.lastMessage == "二");
+            Settle();
+            Assert.Single(VM.ConversationDataItem, c => c.id == other);
         }
 
         [Fact]
