@@ -1388,9 +1388,9 @@ namespace DalviTra
                     // The menu is built from the type of the first element only: text can be
                     // copied and forwarded, images can only be forwarded, and other types get an
                     // empty menu.
-                    Message elem = (Message)element.Tag;
+                    Message message = (Message)element.Tag;
                     List<ListAlertItem> items = new List<ListAlertItem>();
-                    switch (elem.message_elem_array[0].elem_type)
+                    switch (message.message_elem_array[0].elem_type)
                     {
                         case TIMElemType.TEXT:
                             items.Add(ListAlertItem.IMCopyElement);
@@ -1408,7 +1408,7 @@ namespace DalviTra
                         {
                             case "复制":
                                 {
-                                    switch (elem.message_elem_array[0].elem_type)
+                                    switch (message.message_elem_array[0].elem_type)
                                     {
                                         case TIMElemType.TEXT:
                                             // Copy takes the text shown in the named read-only
@@ -1432,7 +1432,7 @@ namespace DalviTra
                                     // Forwarding deep-copies the message with fastJSON so that the
                                     // displayed message is left unchanged. The copy's sender is
                                     // set to the current user.
-                                    Message msg = fastJSON.JSON.DeepCopy(elem);
+                                    Message msg = fastJSON.JSON.DeepCopy(message);
                                     msg.message_sender = Config.login_user.user_profile_identifier;
                                     msg.message_sender_profile = Config.login_user;
                                     AddPersonnelVM.Instance.Show(SendMessageType.PersonForward, new List<Message>() { msg });
@@ -2334,7 +2334,7 @@ namespace DalviTra
                 // GroupTypeDataItem[0]. Setting IsOpenGrouCreate first is what makes
                 // SelectedCreateConversationData non-null here.
                 CreateConversation.tag = SelectedCreateConversationData.Type;
-                List<Contact> item = new List<Contact>();
+                List<Contact> contacts = new List<Contact>();
                 foreach (var t in staffList)
                 {
                     var s = new Contact();
@@ -2345,14 +2345,14 @@ namespace DalviTra
                     {
                         s.ismain = true;
                     }
-                    item.Add(s);
+                    contacts.Add(s);
                 }
                 // Moves the creator (IsCreatePeople) to the front so it shows first. If no entry
                 // is marked, Find returns null and a null entry is inserted at index 0.
-                var Ismain = item.Find(e => e.ismain == true);
-                item.Remove(Ismain);
-                item.Insert(0, Ismain);
-                GroupCreateContactDataItem = new ObservableCollection<Contact>(item);
+                var Ismain = contacts.Find(e => e.ismain == true);
+                contacts.Remove(Ismain);
+                contacts.Insert(0, Ismain);
+                GroupCreateContactDataItem = new ObservableCollection<Contact>(contacts);
                 // The preview shows at most the first 6 members. A trailing Contact with type = 1
                 // is then appended, so the preview always has one more entry than the members
                 // shown.
@@ -2422,7 +2422,7 @@ namespace DalviTra
         /// </summary>
         private void CreateGroupInviteMember(List<TIMPersonnelInfoModel> staffList)
         {
-            List<Contact> item = new List<Contact>();
+            List<Contact> contacts = new List<Contact>();
             foreach (var t in staffList)
             {
                 var s = new Contact();
@@ -2433,14 +2433,14 @@ namespace DalviTra
                 {
                     s.ismain = true;
                 }
-                item.Add(s);
+                contacts.Add(s);
             }
 
-            var Ismain = item.Find(e => e.ismain == true);
-            item.Remove(Ismain);
-            item.Insert(0, Ismain);
+            var Ismain = contacts.Find(e => e.ismain == true);
+            contacts.Remove(Ismain);
+            contacts.Insert(0, Ismain);
 
-            GroupCreateContactDataItem = new ObservableCollection<Contact>(item);
+            GroupCreateContactDataItem = new ObservableCollection<Contact>(contacts);
             // Same layout as in CreateGroup: creator first, up to 6 members, then one type = 1
             // entry at the end.
             var staffList2 = GroupCreateContactDataItem.ToList().Take(6).ToList();
