@@ -13,7 +13,7 @@ namespace DalviTra
         /// <summary>
         /// 当前登录用户信息
         /// </summary>
-        private static UserProfile login_user_orefile
+        private static UserProfile login_user_profile
         {
             get { return Config.login_user; }
         }
@@ -104,8 +104,8 @@ namespace DalviTra
             ControlManager.TIMConvCreate(result.create_group_result_groupid, TIMConvType.tim_group);
             TimerHelper.Deley(500, () =>
             {
-                List<Elem> elemArray = new List<Elem>() { new Elem() { elem_type = TIMElemType.tim_custorm_elem, custom_elem_data = NewtonJson.SerializeObject(new CustomData() { businessID = "group_create", opUser = login_user_orefile.user_profile_nick_name }) } };
-                ControlManager.TIMMsgSendNewMsg(result.create_group_result_groupid, TIMConvType.tim_group, login_user_orefile, elemArray);
+                List<Elem> elemArray = new List<Elem>() { new Elem() { elem_type = TIMElemType.tim_custorm_elem, custom_elem_data = NewtonJson.SerializeObject(new CustomData() { businessID = "group_create", opUser = login_user_profile.user_profile_nick_name }) } };
+                ControlManager.TIMMsgSendNewMsg(result.create_group_result_groupid, TIMConvType.tim_group, login_user_profile, elemArray);
             });
         }
 
