@@ -61,7 +61,7 @@ namespace DalviTra
                 {
                     lock (lastCalls)
                     {
-                        if (lastCalls[key] != call) return;
+                        if (!lastCalls.TryGetValue(key, out var latest) || latest != call) return;
                         lastCalls.Remove(key);
                     }
                 }
